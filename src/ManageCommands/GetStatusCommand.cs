@@ -1,0 +1,23 @@
+using Microsoft.Samples.WindowsAzure.ServiceManagement;
+using System.Diagnostics;
+using System.ServiceModel;
+using InstanceControllerWorker.ManageCommands;
+using Microsoft.WindowsAzure;
+
+namespace InstanceControllerWorker.ManageCommands
+{
+    public class GetStatusCommand : CSManageCommand
+    {
+        /// <summary>
+        /// Requests the deployment in the configured slot of the hosted service under the command's
+        /// subscription.
+        /// </summary>
+        protected override void PerformOperation(IServiceManagement channel)
+        {
+            Deployment deployment = null;
+
+            Trace.WriteLine("Getting Status", "Information");
+            deployment = channel.GetDeploymentBySlot(SubscriptionId, HostedServiceName, DeploymentSlot);
+        }
+    }
+}

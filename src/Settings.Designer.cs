@@ -1,0 +1,26 @@
+using System.ComponentModel;
+using System.Configuration;
+
+
+namespace InstanceControllerWorker
+{
+    internal sealed class Settings
+    {
+
+        public Settings()
+        {
+
+
+
+        }
+
+        private void SettingChangingEventHandler(object sender, System.Configuration.SettingChangingEventArgs e)
+        {
+        }
+
+        private void SettingsSavingEventHandler(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+        }
+
+    }
+}
