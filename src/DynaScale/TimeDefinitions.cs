@@ -1,7 +1,7 @@
 using InstanceControllerWorker.ManageCommands;
-using StateMachineDAL;
+using InstanceController.StateMachineDAL;
 using InstanceControllerWorker.Properties;
-using ConfigurationDAL;
+using InstanceController.ConfigurationDAL;
 
 
 namespace InstanceControllerWorker.DynaScale
