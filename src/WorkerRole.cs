@@ -662,8 +662,8 @@ namespace InstanceControllerWorker
         /// <returns>The total minutes.</returns>
         private static double GetTimeSinceLastChangeConfiguration()
         {
-            // long.Parse throws if either stored tick value is null or not numeric, for example
-            // when no action of that kind has been logged.
+            // GetLastActionTimeTick answers "0" when no action of that kind has been logged, so
+            // the first change is not held back by SpinUpDelay.
             var increment = long.Parse(StateDataMethods.GetLastActionTimeTick(ConfigurationDataModel.SubscriptionID, ActionIncrement));
             var decrement = long.Parse(StateDataMethods.GetLastActionTimeTick(ConfigurationDataModel.SubscriptionID, ActionDecrement));
 

@@ -1,0 +1,9 @@
+namespace InstanceController.StateMachineDAL
+{
+    /// <summary>
+    /// The table of the state and log rows.
+    /// </summary>
+    public class AzureTableInitialization : AzureTableContext<AzureTableInitialization>
+    {
+    }
+}
