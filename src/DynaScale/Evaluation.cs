@@ -168,7 +168,7 @@ namespace InstanceControllerWorker.DynaScale
                 }
                 
                 // if the FastAttack period is missing or NotInd but the Shot period is NoInd and the Long is Inc or none lets NoAction, period 1 values
-                if (indications[1] == (int)EvaluationIndication.NoInd && indications[2] >= (int)EvaluationIndication.NoInd)
+                if (indications[0] == (int)EvaluationIndication.NoInd && indications[1] == (int)EvaluationIndication.NoInd && indications[2] >= (int)EvaluationIndication.NoInd)
                 {
                     evaluation = (int)EvaluationResult.NoAction;
                     indexer = 1;  // choose the 5 sample, period one values
