@@ -58,8 +58,7 @@ namespace InstanceControllerWorker.DynaScale
                 _deploymentId = WorkerRole.ConfigurationDataModel.DeploymentID;
                 _roleName = WorkerRole.ConfigurationDataModel.RoleName;
 
-                if (CounterSettingsDataModelList.Count > 0 && !String.IsNullOrEmpty(_deploymentId) && !String.IsNullOrEmpty(_roleName)) 
-                    _canRun = true;
+                _canRun = CounterSettingsDataModelList.Count > 0 && !String.IsNullOrEmpty(_deploymentId) && !String.IsNullOrEmpty(_roleName);
             }
             catch (Exception)
             {
