@@ -512,7 +512,9 @@ namespace InstanceControllerWorker
                 CounterName = metric.Name,
                 CurrentMetricValue = metric.CurrentValue.ToString(),
                 ProcessName = string.Format("ChangeConfiguration: {0} count: {1}, results: {2}", actionName,
-                   CSManageCommand.DecrementStepValue, CSManageCommand.CurrentInstanceCount),
+                   actionName == ActionIncrement ? CSManageCommand.IncrementStepValue :
+                   actionName == ActionDecrement ? CSManageCommand.DecrementStepValue : CSManageCommand.ManualInstances,
+                   CSManageCommand.CurrentInstanceCount),
                 Tag = metric.Tag,
                 Action = actionName,
                 ActionResult = CSManageCommand.CurrentInstanceCount.ToString(),
