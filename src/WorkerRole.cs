@@ -204,12 +204,10 @@ namespace InstanceControllerWorker
                             {
                                 LogProcess(@"MainLoop", "AutoMode");
 
-                                var metricEvaluator = new Metric();
-
                                 LogProcess(@"MainLoop", "Execute:evaluation.EvaluateSystemStatus");
                                 // The result is -1 to scale in, 0 for no change, and 1 to scale
                                 // out. Any other value falls through with no action.
-                                switch (evaluation.EvaluateSystemStatus(out metricEvaluator))
+                                switch (evaluation.EvaluateSystemStatus(out var metricEvaluator))
                                 {
                                     case -1:
                                         CSManageCommand.IsIncrement = false;
