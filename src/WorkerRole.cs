@@ -209,18 +209,18 @@ namespace InstanceControllerWorker
                                 // out. Any other value falls through with no action.
                                 switch (evaluation.EvaluateSystemStatus(out var metricEvaluator))
                                 {
-                                    case -1:
+                                    case (int)EvaluationResult.Dec:
                                         CSManageCommand.IsIncrement = false;
                                         LogProcess(@"MainLoop", "Execute:RunProcess:Decrement");
                                         RunProcess();
                                         if (!CSManageCommand.CommandWasAborted) LogProcess(metricEvaluator, ActionDecrement);
                                         break;
 
-                                    case 0:
+                                    case (int)EvaluationResult.NoAction:
                                         LogProcess(@"MainLoop", "No Action");
                                         break;
 
-                                    case 1:
+                                    case (int)EvaluationResult.Inc:
                                         CSManageCommand.IsIncrement = true;
                                         LogProcess(@"MainLoop", "Execute:RunProcess:Increment");
                                         RunProcess();
