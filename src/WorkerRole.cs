@@ -452,16 +452,16 @@ namespace InstanceControllerWorker
                 // Cleared first, so a stale XML from an earlier pass can't let
                 // ChangeDeploymentConfigCommand run after a failed read.
                 CSManageCommand.ConfigXML = null;
-                var command1 = new GetDeploymentCommand();
-                command1.Run();
+                var getDeploymentCommand = new GetDeploymentCommand();
+                getDeploymentCommand.Run();
 
 
                 // if proper state run process
                 if (CSManageCommand.ConfigXML != null)
                 {
                     LogProcess(@"RunProcess", @"Execute:ChangeDeploymentConfigCommand");
-                    var command2 = new ChangeDeploymentConfigCommand();
-                    command2.Run();
+                    var changeDeploymentConfigCommand = new ChangeDeploymentConfigCommand();
+                    changeDeploymentConfigCommand.Run();
                 }
             }
         }
@@ -703,7 +703,7 @@ namespace InstanceControllerWorker
         {
             configSetter(RoleEnvironment.GetConfigurationSettingValue(configName));
 
-            RoleEnvironment.Changed += (sender1, arg) =>
+            RoleEnvironment.Changed += (sender, arg) =>
             {
                 if (arg.Changes.OfType<RoleEnvironmentConfigurationSettingChange>()
                     .Any((change) => (change.ConfigurationSettingName == configName)))
