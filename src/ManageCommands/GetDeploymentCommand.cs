@@ -24,10 +24,9 @@ namespace InstanceControllerWorker.ManageCommands
                 // Clear the cached XML first, so a failed fetch leaves it null rather than holding
                 // an older deployment's configuration.
                 CSManageCommand.ConfigXML = null;
-                Deployment deployment = null;
                 Trace.WriteLine("Getting Deployment", "Information");
                 WorkerRole.LogProcess("GetDeploymentCommand", CSManageCommand.SubscriptionId + " " + CSManageCommand.HostedServiceName + " " + CSManageCommand.DeploymentSlot);
-                deployment = channel.GetDeploymentBySlot(SubscriptionId, HostedServiceName, DeploymentSlot);
+                Deployment deployment = channel.GetDeploymentBySlot(SubscriptionId, HostedServiceName, DeploymentSlot);
                 CSManageCommand.ConfigXML = ServiceManagementHelper.DecodeFromBase64String(deployment.Configuration);
                 WorkerRole.LogProcess("GetDeploymentCommand", "ConfigXML file length: " + CSManageCommand.ConfigXML.Length);
                 var element = XElement.Parse(ConfigXML, LoadOptions.SetBaseUri);

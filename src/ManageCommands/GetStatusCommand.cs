@@ -14,10 +14,8 @@ namespace InstanceControllerWorker.ManageCommands
         /// </summary>
         protected override void PerformOperation(IServiceManagement channel)
         {
-            Deployment deployment = null;
-
             Trace.WriteLine("Getting Status", "Information");
-            deployment = channel.GetDeploymentBySlot(SubscriptionId, HostedServiceName, DeploymentSlot);
+            channel.GetDeploymentBySlot(SubscriptionId, HostedServiceName, DeploymentSlot);
         }
     }
 }
