@@ -197,9 +197,9 @@ namespace InstanceControllerWorker.DynaScale
         {
             List<Metric> metrics = new List<Metric>();
 
-            var PerformanceCountersList = WorkerRole.GetPerformanceCountersList();
+            var performanceCountersList = WorkerRole.GetPerformanceCountersList();
 
-            foreach (PerformanceCounterItem perfCounter in PerformanceCountersList)
+            foreach (PerformanceCounterItem perfCounter in performanceCountersList)
             {
                 if (perfCounter.CounterName == "\\Processor(_Total)\\% Processor Time")
                 {
